@@ -456,7 +456,7 @@ namespace LandeNo
 				wizData.ReportId = m_strItemId;
 				wizData.ReportName = curTool.GetProperty("name");
 				wizData.ReportDescription = curTool.GetProperty("description");
-				string iconPath = m_plugin.ImagesFolder + "\\" + curTool.GetProperty("imageIndex");
+				string iconPath = System.IO.Path.Combine(m_plugin.ImagesFolder, curTool.GetProperty("imageIndex"));
 				wizData.ReportIcon = new Bitmap(iconPath);
 				wizData.ReportIconIndex = curTool.GetProperty("imageIndex");
 				wizData.DataFileName = this.m_sDataFile;
@@ -524,7 +524,7 @@ namespace LandeNo
 				wizData.ReportId = curTool.GetProperty("id");
 				wizData.ReportName = curTool.GetProperty("name");
 				wizData.ReportDescription = curTool.GetProperty("description");
-				wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + curTool.GetProperty("imageIndex"));
+				wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, curTool.GetProperty("imageIndex")));
 				wizData.DataFileName = this.m_sDataFile;
 				wizData.ReportParentId = curTool.GetProperty("parentId");				
 				wizData.ReportFile = curTool.GetProperty("reportFile");
@@ -772,7 +772,7 @@ namespace LandeNo
 						wizData.ReportName = curTool.GetProperty("name");
 						wizData.ReportDescription = curTool.GetProperty("description");
 						string iconFile = curTool.GetProperty("imageIndex");
-						wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + iconFile);
+						wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, iconFile));
 						wizData.ReportIconIndex = iconFile;
 						wizData.ApplicationId = m_sMainPluginId;
 						wizData.ApplicationName = m_plugin.ProductName;
@@ -812,7 +812,7 @@ namespace LandeNo
 						wizData.DataFileName = this.m_sDataFile;
 						wizData.ReportId = m_strItemId;
 						string icon = curTool.GetProperty("imageIndex");
-						wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + icon);						
+						wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, icon));						
 						wizData.ReportIconIndex = icon;
 						wizData.ApplicationId = m_sMainPluginId;
 						wizData.ApplicationName = m_plugin.ProductName;
@@ -888,7 +888,7 @@ namespace LandeNo
 						
 						if (icon != "")
 						{
-							wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + icon);
+							wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, icon));
 							wizData.ReportIconIndex = icon;
 						}
 						else
@@ -998,7 +998,7 @@ namespace LandeNo
 					}
 					if (MessageBox.Show(Strings.GetString("IDS_AddFavoriteRep"), Strings.GetString("IDS_Confirm"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 					{                        
-                        string sImage = m_plugin.ImagesFolder + "\\" + currentTool.GetProperty("imageIndex");
+                        string sImage = System.IO.Path.Combine(m_plugin.ImagesFolder, currentTool.GetProperty("imageIndex"));
                         
 						((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, currentTool.GetProperty("name"),
 							"fav" + m_strItemId, sImage, sImage, m_sMainPluginId);
@@ -1034,7 +1034,7 @@ namespace LandeNo
 							syscomFramework_config.SetXMLFileName(m_sConfigFile);
 							FxTool currentTool = syscomFramework_config.MainTool.FindTool(filterFramework.GetParentID());
 
-							string sImage = this.m_plugin.ImagesFolder + "\\" + currentTool.GetProperty("imageIndex");
+							string sImage = System.IO.Path.Combine(this.m_plugin.ImagesFolder, currentTool.GetProperty("imageIndex"));
 							((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, filter.GetProperty("name", false),
 								"fav" + m_strItemId, sImage, sImage, m_sMainPluginId);
 
@@ -1404,7 +1404,7 @@ namespace LandeNo
 						
 						if (icon != "")
 						{
-							wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + icon);
+							wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, icon));
 							wizData.ReportIconIndex = icon;
 						}
 						else
@@ -1457,7 +1457,7 @@ namespace LandeNo
 						wizData.ReportName = curTool.GetProperty("name");
 						wizData.ReportDescription = curTool.GetProperty("description");
 						string iconFile = curTool.GetProperty("imageIndex");
-						wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + iconFile);
+						wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, iconFile));
 						wizData.ReportIconIndex = iconFile;
 						wizData.ApplicationId = m_sMainPluginId;
 						wizData.ApplicationName = m_plugin.ProductName;
@@ -1509,7 +1509,7 @@ namespace LandeNo
 						wizData.DataFileName = this.m_sDataFile;
 						wizData.ReportId = m_strItemId;
 						string icon = curTool.GetProperty("imageIndex");
-						wizData.ReportIcon = new Bitmap(m_plugin.ImagesFolder + "\\" + icon);
+						wizData.ReportIcon = new Bitmap(System.IO.Path.Combine(m_plugin.ImagesFolder, icon));
 						wizData.ReportIconIndex = icon;
 						wizData.ApplicationId = m_sMainPluginId;
 						wizData.ApplicationName = m_plugin.ProductName;

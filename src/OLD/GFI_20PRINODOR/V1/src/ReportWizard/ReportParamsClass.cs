@@ -417,7 +417,7 @@ namespace LandeNo
             int day     = DateTime.Now.Day;
             
             // Tab Period
-            if (scheduleType.StartsWith("reportPlugIn"))
+            if (scheduleType.StartsWith("repPlugIn"))
             {
                 schedSettings.SetScheduledWorkingNode("tabPeriod");
                 
