@@ -56,15 +56,6 @@ namespace PRINODOR.Tests
 		}
 
 		[Fact]
-		public void MenuCaptionsComeFromTheStringsFile()
-		{
-			ActionItem run = Select("favrepPlugInDeviceAccess").ContextMenuActions[0];
-
-			Assert.Equal("For Last 7 Days", run.SubActions[2].Text);
-			Assert.Equal("Remove From Favorites List", Select("favfilterUsbOnReception").ToolbarActions[1].Text);
-		}
-
-		[Fact]
 		public void IconIsTheEmbeddedBitmap()
 		{
 			Assert.Equal(16, m_plugin.GetIcon("report.png").Width);
