@@ -76,10 +76,10 @@ namespace AppPlugin
 			return false;
 		}
 
-		// The host's scheduling service runs with the host; here the host is the example report center.
+		// The scheduling service runs inside the host here: it runs when a host has loaded the plug-in.
 		protected bool IsSchedulingServiceRunning()
 		{
-			return true;
+			return _Framework != null;
 		}
 
 		// The host's report loader: the report's conditions, then its SQL, shown in the report view.
