@@ -102,6 +102,8 @@ namespace PRINODOR.Tests
 				WaitFor(() => !delete.IsAlive);
 				Assert.Null(Host.FindNode("filterUsbOnReception"));
 				Assert.Null(Host.FindNode("favfilterUsbOnReception"));
+				Assert.Null(Host.Tree.SelectedNode);
+				Assert.Empty(Host.Toolbar.Items);
 				Assert.Equal(new[] { "s3" }, Host.FindNode("scheduled").Nodes.Cast<TreeNode>().Select(n => n.Name));
 			});
 

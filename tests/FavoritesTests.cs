@@ -34,6 +34,10 @@ namespace PRINODOR.Tests
 				Then(Press("Yes"));
 				Click("TbDefault:RemoveFromFavoritesList");
 				Assert.Null(Host.FindNode("favrepPlugInDeviceClasses"));
+				// nothing shows as selected, and the plug-in's toolbar, asked again, agrees
+				Assert.Null(Host.Tree.SelectedNode);
+				Host.SendRequest(null, "MainApp", "UpdateToolbar", false);
+				Assert.Empty(Host.Toolbar.Items);
 			});
 
 			Assert.Equal("0", ((System.Xml.XmlElement)Xml(ConfigFile).SelectSingleNode("//tool[@id='repPlugInDeviceClasses']")).GetAttribute("favorite"));

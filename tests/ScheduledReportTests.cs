@@ -61,6 +61,7 @@ namespace PRINODOR.Tests
 				Then(form => form is CustomReportsWizard && Controls<TextBox>(form).First().Text == "Weekly" && Controls<ComboBox>(form).First().SelectedIndex == 2
 					&& Schedule("Monthly", 3, "OK")(form));
 				Click("Edit");
+				Assert.Equal("Monthly", Host.FindNode("s1").Text);
 			});
 
 			XmlElement report = (XmlElement)Xml(Config.ScheduledReportsFile).SelectSingleNode("//report[@id='s1']");

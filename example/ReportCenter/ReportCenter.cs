@@ -136,7 +136,7 @@ namespace ReportCenter
 		{
 			Menu.Items.Clear();
 			if (node.Parent == m_scheduled)
-				Menu.Items.Add("Edit", null, delegate { Plugin.EditScheduledDefaultReportSettings(node.Name); }).Name = "Edit";
+				Menu.Items.Add("Edit", null, delegate { Plugin.EditScheduledDefaultReportSettings(node.Name); LoadScheduledReports(); }).Name = "Edit";
 			else
 				AddActions(Menu.Items, ((IPlugin)Plugin).ContextMenuActions, false);
 		}
@@ -180,6 +180,9 @@ namespace ReportCenter
 						break;
 					case "RemoveFavoriteReport":
 						DeleteNode((string)args[0]);
+						// the plug-in's last call of a removal: now it may hear that nothing is selected
+						if (Tree.SelectedNode == null)
+							SelectNode(null);
 						break;
 					case "RenameNode":
 						FindNode((string)args[0]).Text = (string)args[1];
@@ -205,9 +208,14 @@ namespace ReportCenter
 		{
 			OnUiThread(delegate
 			{
-				// the plug-in goes on with the deleted node: the selection that moves with it is not sent
+				// the plug-in goes on with the deleted node: the selection goes with it, and is not sent
 				TreeNode node = FindNode(id);
 				m_bDeleting = true;
+				if (node != null && node.IsSelected)
+				{
+					Tree.SelectedNode = null;
+					Toolbar.Items.Clear();
+				}
 				if (node != null)
 					node.Remove();
 				m_bDeleting = false;
