@@ -62,6 +62,7 @@ namespace PRINODOR.Tests
 					&& Schedule("Monthly", 3, "OK")(form));
 				Click("Edit");
 				Assert.Equal("Monthly", Host.FindNode("s1").Text);
+				Assert.Same(Host.FindNode("s1"), Host.Tree.SelectedNode);
 			});
 
 			XmlElement report = (XmlElement)Xml(Config.ScheduledReportsFile).SelectSingleNode("//report[@id='s1']");

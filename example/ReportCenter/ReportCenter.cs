@@ -136,7 +136,7 @@ namespace ReportCenter
 		{
 			Menu.Items.Clear();
 			if (node.Parent == m_scheduled)
-				Menu.Items.Add("Edit", null, delegate { Plugin.EditScheduledDefaultReportSettings(node.Name); LoadScheduledReports(); }).Name = "Edit";
+				Menu.Items.Add("Edit", null, delegate { Plugin.EditScheduledDefaultReportSettings(node.Name); LoadScheduledReports(); Tree.SelectedNode = FindNode(node.Name); }).Name = "Edit";
 			else
 				AddActions(Menu.Items, ((IPlugin)Plugin).ContextMenuActions, false);
 		}
