@@ -53,6 +53,10 @@ namespace PRINODOR.Tests
 		[Fact]
 		public void EditCustomReport()
 		{
+			// a custom report with no default attribute is shown too
+			XmlDocument data = Xml(DataFile);
+			((XmlElement)data.SelectSingleNode("//filter[@id='filterUsbOnReception']")).RemoveAttribute("default");
+			data.Save(DataFile);
 			RunInHost(() =>
 			{
 				Select("filterUsbOnReception");

@@ -73,7 +73,7 @@ namespace ReportCenter
 				TreeNode report = AddNode(root.Nodes, tool.GetAttribute("name"), tool.GetAttribute("id"), image);
 				if (tool.GetAttribute("favorite") == "1")
 					AddNode(m_favorites.Nodes, tool.GetAttribute("name"), "fav" + tool.GetAttribute("id"), image);
-				foreach (XmlElement filter in data.SelectNodes("/*/tool[@id='" + tool.GetAttribute("id") + "']/filter[@default!='1']"))
+				foreach (XmlElement filter in data.SelectNodes("/*/tool[@id='" + tool.GetAttribute("id") + "']/filter[not(@default='1')]"))
 				{
 					AddNode(report.Nodes, filter.GetAttribute("name"), filter.GetAttribute("id"), image);
 					if (filter.GetAttribute("favorite") == "1")
@@ -147,12 +147,12 @@ namespace ReportCenter
 			{
 				if (action.BeginGroup && items.Count > 0)
 					items.Add(new ToolStripSeparator());
-				ToolStripItem item = toolbar
-					? (ToolStripItem)new ToolStripButton(action.Text, action.Image) { DisplayStyle = ToolStripItemDisplayStyle.ImageAndText }
-					: new ToolStripMenuItem(action.Text, action.Image);
+				ToolStripItem item = !toolbar ? new ToolStripMenuItem(action.Text, action.Image)
+					: action.SubActions.Count > 0 ? new ToolStripDropDownButton(action.Text, action.Image) { DisplayStyle = ToolStripItemDisplayStyle.ImageAndText }
+					: (ToolStripItem)new ToolStripButton(action.Text, action.Image) { DisplayStyle = ToolStripItemDisplayStyle.ImageAndText };
 				item.Name = action.Name;
 				if (action.SubActions.Count > 0)
-					AddActions(((ToolStripMenuItem)item).DropDownItems, action.SubActions, false);
+					AddActions(((ToolStripDropDownItem)item).DropDownItems, action.SubActions, false);
 				else if (action.Handler != null)
 					item.Click += delegate { action.Handler(action); };
 				items.Add(item);
