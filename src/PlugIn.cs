@@ -478,7 +478,7 @@ namespace LandeNo
 				if (dlgRes == DialogResult.OK)
 				{
 					filterDefault = filterFramework.FindFilter(wizData.FilterId);				
-					((CommInterface.FrameworkPlugin)this)._Framework.AddSubnodes((CommInterface.IPlugin)this, m_strItemId, m_sMainPluginId, filterDefault.GetProperty("name", false), wizData.FilterId, iconPath, iconPath, false, false);
+					_Framework.AddSubnodes(this, m_strItemId, m_sMainPluginId, filterDefault.GetProperty("name", false), wizData.FilterId, iconPath, iconPath, false, false);
 				}
 				else
 				{
@@ -620,7 +620,7 @@ namespace LandeNo
 				else
 					sToolId = m_strItemId;
 
-				((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(null, "MainApp", "RefreshNodeBefore", false);
+				_Framework.SendRequest(null, "MainApp", "RefreshNodeBefore", false);
 
 				CommInterface.ActionItem menuItem = (CommInterface.ActionItem)sender;
 
@@ -658,8 +658,8 @@ namespace LandeNo
 			finally
 			{
 				this.m_bLoading = false;
-				((CommInterface.FrameworkPlugin)this)._Framework.SendRequest((CommInterface.IPlugin)this, "MainApp", "UpdateToolbar", false);				
-				((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(null, "MainApp", "RefreshNodeAfter", false);
+				_Framework.SendRequest(this, "MainApp", "UpdateToolbar", false);				
+				_Framework.SendRequest(null, "MainApp", "RefreshNodeAfter", false);
 			}
 		}
 		
@@ -702,7 +702,7 @@ namespace LandeNo
 
 				if(dlgRes == DialogResult.OK)
 				{
-					((CommInterface.FrameworkPlugin)this)._Framework.SendRequest((CommInterface.IPlugin)this, "ScheduledReport", "AddNewScheduledReport", false);
+					_Framework.SendRequest(this, "ScheduledReport", "AddNewScheduledReport", false);
 				}
 				else if(dlgRes == DialogResult.Abort || dlgRes == DialogResult.Ignore)
 				{
@@ -954,7 +954,7 @@ namespace LandeNo
 
 				if(dlgRes == DialogResult.OK)
 				{
-					((CommInterface.FrameworkPlugin)this)._Framework.SendRequest((CommInterface.IPlugin)this, "ScheduledReport", "AddNewScheduledReport", false);
+					_Framework.SendRequest(this, "ScheduledReport", "AddNewScheduledReport", false);
 				}
 				else if(dlgRes == DialogResult.Abort || dlgRes == DialogResult.Ignore)
 				{
@@ -1000,7 +1000,7 @@ namespace LandeNo
 					{                        
                         string sImage = System.IO.Path.Combine(m_plugin.ImagesFolder, currentTool.GetProperty("imageIndex"));
                         
-						((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, currentTool.GetProperty("name"),
+						_Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, currentTool.GetProperty("name"),
 							"fav" + m_strItemId, sImage, sImage, m_sMainPluginId);
 
 
@@ -1035,7 +1035,7 @@ namespace LandeNo
 							FxTool currentTool = syscomFramework_config.MainTool.FindTool(filterFramework.GetParentID());
 
 							string sImage = System.IO.Path.Combine(this.m_plugin.ImagesFolder, currentTool.GetProperty("imageIndex"));
-							((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, filter.GetProperty("name", false),
+							_Framework.SendRequest(this, "MainApp", "AddFavoriteReport", false, this, filter.GetProperty("name", false),
 								"fav" + m_strItemId, sImage, sImage, m_sMainPluginId);
 
 							filter.SetProperty("favorite", false, "1");
@@ -1082,7 +1082,7 @@ namespace LandeNo
 						filter.SaveFilters(m_sDataFile);
 					}
 
-					((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "RemoveFavoriteReport", false, m_strItemId, m_sMainPluginId);
+					_Framework.SendRequest(this, "MainApp", "RemoveFavoriteReport", false, m_strItemId, m_sMainPluginId);
 				}
 			}
 			catch (Exception ex)
@@ -1188,7 +1188,7 @@ namespace LandeNo
 				GFILog.LogEntry(GFILogType.Info, "Scheduler xml file saved.");				
 
 				//tell the scheduler to refresh itself
-				((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "ScheduledReport", "RefreshScheduledList", false, m_sMainPluginId);
+				_Framework.SendRequest(this, "ScheduledReport", "RefreshScheduledList", false, m_sMainPluginId);
 
 				try
 				{
@@ -1209,12 +1209,12 @@ namespace LandeNo
 				currentFF.SaveFilters(m_sDataFile);
 
 				//remove the report
-				((CommInterface.FrameworkPlugin)this)._Framework.DeleteNode(m_strItemId);
+				_Framework.DeleteNode(m_strItemId);
 				if (m_hGeneratedReportPlugins.Contains(m_strItemId))
 					m_hGeneratedReportPlugins.Remove(m_strItemId);
 				
 				//refresh favorites view
-				((CommInterface.FrameworkPlugin)this)._Framework.SendRequest(this, "MainApp", "RemoveFavoriteReport", false, "fav" + m_strItemId, m_sMainPluginId);
+				_Framework.SendRequest(this, "MainApp", "RemoveFavoriteReport", false, "fav" + m_strItemId, m_sMainPluginId);
 			}
 			catch (Exception ex)
 			{
