@@ -836,7 +836,7 @@ namespace LandeNo
             }
         }
 
-        public string[] GetDataParam(AppPlugIn p_appPlugIn, reporterCRMI.ScheduleSettings schedSettings, string m_sConnectionString, string sDatabaseType, 
+        public string[] GetDataParam(AppPlugIn p_appPlugIn, reporterCRMI.ScheduleSettings schedSettings, string sConnectionString, string sDatabaseType, 
                                     reporterCRMI.Filter filter)
         {
             try
@@ -937,29 +937,29 @@ namespace LandeNo
 			return strResult;
 		}
 
-        public static string GetTabGeneralDataParam(string sRunCondition, reporterCRMI.Filter m_filter, string FilterQueriesFile)
+        public static string GetTabGeneralDataParam(string sRunCondition, reporterCRMI.Filter filter, string FilterQueriesFile)
 		{
 			string		strTabGeneralDataParam = "";
 			            
-            m_filter.SelectTab("tabGeneral");
+            filter.SelectTab("tabGeneral");
 
             reporterCRMI.Framework f = new reporterCRMI.Framework();
             f.SetXMLFileName(FilterQueriesFile);
             reporterCRMI.FilterQuery filters = f.LNSSFilterQuery;
             int nFilters = 0;
 			
-			for (bool queryMoved = m_filter.MoveFirstQuery(); queryMoved; queryMoved = m_filter.MoveNextQuery())
+			for (bool queryMoved = filter.MoveFirstQuery(); queryMoved; queryMoved = filter.MoveNextQuery())
 			{
                 string val = "";
-                if (m_filter.GetQueryProperty("hasSampleValue") == "1")
-                    val = m_filter.GetQueryProperty("realValue");
+                if (filter.GetQueryProperty("hasSampleValue") == "1")
+                    val = filter.GetQueryProperty("realValue");
                 else
-                    val = m_filter.GetQueryProperty(null);
+                    val = filter.GetQueryProperty(null);
 
-			    string tmpstr = FormatQueryString(m_filter.GetQueryProperty("name"), 
-				    					          m_filter.GetQueryProperty("stringcondition"), 
+			    string tmpstr = FormatQueryString(filter.GetQueryProperty("name"), 
+				    					          filter.GetQueryProperty("stringcondition"), 
 											      val, 
-											      m_filter.GetQueryProperty("operator"),filters);
+											      filter.GetQueryProperty("operator"),filters);
 
                 if (tmpstr != null && tmpstr.Length > 0)
                 {
@@ -973,28 +973,28 @@ namespace LandeNo
             return strTabGeneralDataParam;
 		}
 
-        private static string GetTabGeneralDataParam(reporterCRMI.ScheduleSettings schedSettings, string FilterQueriesFile, reporterCRMI.Filter m_filter)
+        private static string GetTabGeneralDataParam(reporterCRMI.ScheduleSettings schedSettings, string FilterQueriesFile, reporterCRMI.Filter filter)
         {
             string strTabGeneralDataParam = "";
 			            
-            m_filter.SelectTab("tabGeneral");
+            filter.SelectTab("tabGeneral");
             reporterCRMI.Framework f = new reporterCRMI.Framework();
             f.SetXMLFileName(FilterQueriesFile);
             reporterCRMI.FilterQuery filters = f.LNSSFilterQuery;
             int nFilters = 0;
 
-			for (bool queryMoved = m_filter.MoveFirstQuery(); queryMoved; queryMoved = m_filter.MoveNextQuery())
+			for (bool queryMoved = filter.MoveFirstQuery(); queryMoved; queryMoved = filter.MoveNextQuery())
 			{
                 string val = "";
-                if (m_filter.GetQueryProperty("hasSampleValue") == "1")
-                    val = m_filter.GetQueryProperty("realValue");
+                if (filter.GetQueryProperty("hasSampleValue") == "1")
+                    val = filter.GetQueryProperty("realValue");
                 else
-                    val = m_filter.GetQueryProperty(null);
+                    val = filter.GetQueryProperty(null);
 
-			    string tmpstr = FormatQueryString(m_filter.GetQueryProperty("name"), 
-				    					          m_filter.GetQueryProperty("stringcondition"), 
+			    string tmpstr = FormatQueryString(filter.GetQueryProperty("name"), 
+				    					          filter.GetQueryProperty("stringcondition"), 
 											      val, 
-											      m_filter.GetQueryProperty("operator"),filters);
+											      filter.GetQueryProperty("operator"),filters);
 
                 if (tmpstr != null && tmpstr.Length > 0)
                 {
@@ -1705,20 +1705,20 @@ namespace LandeNo
             return strTabPeriodDataParam;
         }
 
-		public static string GetSortConditionParam(reporterCRMI.Filter m_filter)
+		public static string GetSortConditionParam(reporterCRMI.Filter filter)
 		{
-			m_filter.SelectTab("tabGeneral");
+			filter.SelectTab("tabGeneral");
 			string sortFields;
-			sortFields = m_filter.GetProperty("sortFields", true); 
+			sortFields = filter.GetProperty("sortFields", true); 
 			if(sortFields== "disabled")
 				return null;
 			
 			string[] sortFieldArray = sortFields.Split(",".ToCharArray());
 			
 			string sortSelected;
-			sortSelected = m_filter.GetProperty("sortSelected", true);
+			sortSelected = filter.GetProperty("sortSelected", true);
 			string sortDirection;
-			sortDirection = m_filter.GetProperty("sortDirection", true);
+			sortDirection = filter.GetProperty("sortDirection", true);
 
 			string field;
 			field = "";
