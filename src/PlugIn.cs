@@ -1159,9 +1159,9 @@ namespace LandeNo
 
 				//delete scheduled reports scheduled on current report
 
-				Framework syscomFramework_query = new Framework();
-				syscomFramework_query.SetXMLFileName(Config.ScheduledReportsFile);
-				ScheduleSettings xml = syscomFramework_query.ScheduleReports;				
+				Framework syscomFramework_schedule = new Framework();
+				syscomFramework_schedule.SetXMLFileName(Config.ScheduledReportsFile);
+				ScheduleSettings xml = syscomFramework_schedule.ScheduleReports;				
 
 				string parentId = "";
 				
