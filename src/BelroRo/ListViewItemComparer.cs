@@ -45,11 +45,11 @@ namespace BelroRo
         {
             int LVM_FIRST = 0x1000;
             int LVM_GETHEADER = LVM_FIRST + 31;
-            System.IntPtr HeaderHwnd = ListViewItemComparer.SendMessage(lv.Handle, LVM_GETHEADER, new System.IntPtr(0), new System.IntPtr(0));
+            System.IntPtr HeaderHwnd = ListViewItemComparer.SendMessage(lv.Handle, LVM_GETHEADER, System.IntPtr.Zero, System.IntPtr.Zero);
 
             int HDM_FIRST = 0x1200;
             int HDM_SETIMAGELIST = (HDM_FIRST + 8);
-            ListViewItemComparer.SendMessage(HeaderHwnd, HDM_SETIMAGELIST, new System.IntPtr(0), il.Handle);
+            ListViewItemComparer.SendMessage(HeaderHwnd, HDM_SETIMAGELIST, System.IntPtr.Zero, il.Handle);
         }
 
         static public void SortList(System.Windows.Forms.ListView lv, int columnIdx, System.Windows.Forms.SortOrder order)
